@@ -72,9 +72,11 @@ namespace jalvarix.Tests
 			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(dir);
 			string page = Path.Combine(dir, "page.html");
+			ImgScratcher control = Scratcher();
+			control.URLHiddenImage = "http://localhost/prize?a=\"1\"&b=2";
 			File.WriteAllText(page, "<html><body><script>"
 				+ File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ie-dom.js"))
-				+ "</script>" + Render(Scratcher())
+				+ "</script>" + Render(control)
 				+ "<script>document.getElementById('Scr_span5').firstChild.dispatchEvent(new MouseEvent('mouseover'));</script>"
 				+ "</body></html>");
 
@@ -95,7 +97,7 @@ namespace jalvarix.Tests
 			Assert.All(slices.Cast<Match>(), slice => Assert.Contains("left: 20px; top: 40px;", slice.Groups[2].Value));
 			Assert.Equal(16, slices.Cast<Match>().Select(slice => Regex.Match(slice.Groups[2].Value, "clip: [^;]*").Value).Distinct().Count());
 			Assert.Contains("clip: rect(30px, 120px, 60px, 60px)", slices[5].Groups[2].Value);
-			Assert.Equal("<a href=\"http://localhost/prize\" target=\"_blank\"><img src=\"hidden.svg\" border=\"0\"></a>", slices[5].Groups[3].Value);
+			Assert.Equal("<a href=\"http://localhost/prize?a=&quot;1&quot;&amp;b=2\" target=\"_blank\"><img src=\"hidden.svg\" border=\"0\"></a>", slices[5].Groups[3].Value);
 			Assert.Contains("<img src=\"cover.svg\" border=\"0\">", slices[4].Groups[3].Value);
 		}
 	}
