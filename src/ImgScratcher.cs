@@ -18,9 +18,6 @@ namespace jalvarix
 	public class ImgScratcher : System.Web.UI.WebControls.WebControl
 	{
 		
-		private string coverimage;
-		private string hiddenimage;
-		private string urlhiddenimage;
 		private Unit top = 30;
 		private Unit left = 10;
 		private Unit width = 200;
@@ -72,21 +69,21 @@ namespace jalvarix
 		}
 
 		/// <summary>
-		/// Width and Height are kept in the control's own fields instead of the base style, so they
-		/// are never rendered as CSS. They feed only the slice arithmetic in the script.
+		/// Width and Height are kept in the control's own view state entries instead of the base
+		/// style, so they are never rendered as CSS. They feed only the slice arithmetic in the script.
 		/// </summary>
 		[Browsable(true)]
 		public override Unit Width
 		{
-				get{ return this.width; }
-				set{ this.width = value; }
+				get{ object o = ViewState["Width"]; return (o == null) ? this.width : (Unit)o; }
+				set{ ViewState["Width"] = value; }
 		}
 
 		[Browsable(true)]
 		public override Unit Height
 		{
-			get{ return this.height; }
-			set{ this.height = value; }
+			get{ object o = ViewState["Height"]; return (o == null) ? this.height : (Unit)o; }
+			set{ ViewState["Height"] = value; }
 		}
 
 		[Browsable(false)]
@@ -129,8 +126,8 @@ namespace jalvarix
 		]
 		public string CoverImage 
 		{
-			get{ return this.coverimage;	}
-			set{ this.coverimage = value; }
+			get{ return (string)ViewState["CoverImage"];	}
+			set{ ViewState["CoverImage"] = value; }
 		}
 
 		// The Hidden Image
@@ -142,8 +139,8 @@ namespace jalvarix
 		]
 		public string HiddenImage 
 		{
-			get{ return hiddenimage;	}
-			set{ hiddenimage = value; }
+			get{ return (string)ViewState["HiddenImage"];	}
+			set{ ViewState["HiddenImage"] = value; }
 		}
 
 		// The URL of the Hidden Image
@@ -155,8 +152,8 @@ namespace jalvarix
 		]
 		public string URLHiddenImage 
 		{
-			get{ return urlhiddenimage;	}
-			set{ urlhiddenimage = value; }
+			get{ return (string)ViewState["URLHiddenImage"];	}
+			set{ ViewState["URLHiddenImage"] = value; }
 		}
 
 		// The top of the ImgScratcher Layer
@@ -167,8 +164,8 @@ namespace jalvarix
 		]
 		public Unit Top 
 		{
-			get{ return top;	}
-			set{ top = value; }
+			get{ object o = ViewState["Top"]; return (o == null) ? top : (Unit)o;	}
+			set{ ViewState["Top"] = value; }
 		}
 
 		[
@@ -178,8 +175,8 @@ namespace jalvarix
 		]
 		public Unit Left 
 		{
-			get{ return left;	}
-			set{ left = value; }
+			get{ object o = ViewState["Left"]; return (o == null) ? left : (Unit)o;	}
+			set{ ViewState["Left"] = value; }
 		}
 
 		[
@@ -189,8 +186,8 @@ namespace jalvarix
 		]
 		public int Slices 
 		{
-			get{ return slices;	}
-			set{ slices = value; }
+			get{ object o = ViewState["Slices"]; return (o == null) ? slices : (int)o;	}
+			set{ ViewState["Slices"] = value; }
 		}
 
 
@@ -219,9 +216,11 @@ namespace jalvarix
 			output.WriteLine("///////////////////////////////////////////////////////////////////-->");
 			output.WriteLine("");
 			output.WriteLine("<script>");
-			// Every script name is prefixed with the control ID so that several instances on one
-			// page do not overwrite each other's globals. The ID is written as it stands, so it
-			// must be a valid JavaScript identifier.
+			// Every script name is prefixed with the control's client ID, which stays unique when
+			// the control is repeated in a templated container, so that several instances on one
+			// page do not overwrite each other's globals. It is written as it stands, so it must be
+			// a valid JavaScript identifier.
+			string ID = ClientID;
 			output.WriteLine("var " + ID + "_imgwidth="+Convert.ToString(Width.Value)+";");
 			output.WriteLine("var " + ID + "_imgheight="+Convert.ToString(Height.Value) +";");
 			output.WriteLine("var " + ID + "_coverimage='"+ JsStringEncode(CoverImage) +"';");
@@ -297,7 +296,7 @@ namespace jalvarix
 			output.WriteLine("		thisspan.innerHTML='<a href=\"'+" + ID + "_attr(" + ID + "_urlhiddenimage)+'\" target=\"_blank\"><img src=\"'+" + ID + "_attr(" + ID + "_hiddenimage)+'\" border=\"0\"></a>'	;	");
 			output.WriteLine("};");
 			output.WriteLine("function " + ID + "_scratchnn() {");
-			output.WriteLine("	document." + ID  + "_.document.write('<a href=\"'+" + ID + "_attr(" + ID + "_urlhiddenimage)+'\"><img src=\"'+" + ID + "_attr(" + ID + "_hiddenimage)+'\" border=\"0\" target=\"_blank\"></a>');	");
+			output.WriteLine("	document." + ID  + "_.document.write('<a href=\"'+" + ID + "_attr(" + ID + "_urlhiddenimage)+'\" target=\"_blank\"><img src=\"'+" + ID + "_attr(" + ID + "_hiddenimage)+'\" border=\"0\"></a>');	");
 			output.WriteLine("	document." + ID + "_.document.close();");
 			output.WriteLine("};");
 			// The slice divs are written during page parsing and start off-screen at -5000px. They

@@ -6,13 +6,22 @@ namespace jalvarix.Tests
 	using System.Linq;
 	using System.Text.RegularExpressions;
 	using System.Web.UI;
+	using System.Web.UI.WebControls;
 	using Xunit;
 
 	public class ImgScratcherTests
 	{
-		private static ImgScratcher Scratcher()
+		// Stands for the page's view state round trip: tracking starts before the page sets values,
+		// and a postback loads what was saved into a fresh control.
+		private class PostedBack : ImgScratcher
 		{
-			ImgScratcher control = new ImgScratcher();
+			public PostedBack() { TrackViewState(); }
+			public object Save() { return SaveViewState(); }
+			public void Load(object state) { LoadViewState(state); }
+		}
+
+		private static ImgScratcher Scratcher(ImgScratcher control)
+		{
 			control.ID = "Scr";
 			control.CoverImage = "cover.svg";
 			control.HiddenImage = "hidden.svg";
@@ -35,7 +44,8 @@ namespace jalvarix.Tests
 		[Fact]
 		public void RendersEveryPropertyIntoTheScriptUnderIdPrefixedNames()
 		{
-			string html = Render(Scratcher());
+			PostedBack firstLoad = new PostedBack();
+			string html = Render(Scratcher(firstLoad));
 
 			Assert.Contains("var Scr_imgwidth=240;", html);
 			Assert.Contains("var Scr_imgheight=120;", html);
@@ -47,12 +57,32 @@ namespace jalvarix.Tests
 			Assert.Contains("var Scr_x_slices=4;", html);
 			Assert.Contains("var Scr_y_slices=4;", html);
 			Assert.EndsWith("Scr_checkbrowser();" + Environment.NewLine + "</script>" + Environment.NewLine, html);
+
+			// Values set only on the first load come back on a postback.
+			ObjectStateFormatter formatter = new ObjectStateFormatter();
+			PostedBack postback = new PostedBack();
+			postback.ID = "Scr";
+			postback.Load(formatter.Deserialize(formatter.Serialize(firstLoad.Save())));
+			Assert.Equal(html, Render(postback));
+
+			// Instances repeated in a templated container get script names of their own.
+			Repeater repeater = new Repeater();
+			repeater.ID = "Rep";
+			for (int i = 0; i < 2; i++)
+			{
+				RepeaterItem item = new RepeaterItem(i, ListItemType.Item);
+				repeater.Controls.Add(item);
+				item.Controls.Add(Scratcher(new ImgScratcher()));
+			}
+			StringWriter sw = new StringWriter();
+			repeater.RenderControl(new HtmlTextWriter(sw));
+			Assert.Equal(2, Regex.Matches(sw.ToString(), "var (\\w+)_imgwidth=").Cast<Match>().Select(m => m.Groups[1].Value).Distinct().Count());
 		}
 
 		[Fact]
 		public void EscapesImagePathsForTheScriptsStringLiterals()
 		{
-			ImgScratcher control = Scratcher();
+			ImgScratcher control = Scratcher(new ImgScratcher());
 			control.CoverImage = "a'b\"c\\d";
 			control.HiddenImage = "</script>&";
 			control.URLHiddenImage = "x\ty\u2028";
@@ -72,7 +102,7 @@ namespace jalvarix.Tests
 			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(dir);
 			string page = Path.Combine(dir, "page.html");
-			ImgScratcher control = Scratcher();
+			ImgScratcher control = Scratcher(new ImgScratcher());
 			control.URLHiddenImage = "http://localhost/prize?a=\"1\"&b=2";
 			File.WriteAllText(page, "<html><body><script>"
 				+ File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ie-dom.js"))
