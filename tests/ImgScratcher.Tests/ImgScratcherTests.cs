@@ -34,7 +34,7 @@ namespace jalvarix.Tests
 			return control;
 		}
 
-		private static string Render(ImgScratcher control)
+		private static string Render(Control control)
 		{
 			StringWriter sw = new StringWriter();
 			control.RenderControl(new HtmlTextWriter(sw));
@@ -74,9 +74,7 @@ namespace jalvarix.Tests
 				repeater.Controls.Add(item);
 				item.Controls.Add(Scratcher(new ImgScratcher()));
 			}
-			StringWriter sw = new StringWriter();
-			repeater.RenderControl(new HtmlTextWriter(sw));
-			Assert.Equal(2, Regex.Matches(sw.ToString(), "var (\\w+)_imgwidth=").Cast<Match>().Select(m => m.Groups[1].Value).Distinct().Count());
+			Assert.Equal(2, Regex.Matches(Render(repeater), "var (\\w+)_imgwidth=").Cast<Match>().Select(m => m.Groups[1].Value).Distinct().Count());
 		}
 
 		[Fact]
