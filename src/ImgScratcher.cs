@@ -320,7 +320,7 @@ namespace jalvarix
 			output.WriteLine("	document." + ID + "_.left=" + ID + "_x_finalpos;");
 			output.WriteLine("	document." + ID + "_.top=" + ID + "_y_finalpos;");
 			output.WriteLine("};");
-			output.WriteLine("" + ID + "_checkbrowser();");
+			output.WriteLine(ID + "_checkbrowser();");
 			output.WriteLine("</script>");
 		}
 
